@@ -70,7 +70,7 @@ namespace PriceHelper
             // restart.
             if (modEnabled.Value)
             {
-                Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly());
+                new Harmony("welbevan.PriceHelper").PatchAll(Assembly.GetExecutingAssembly());
             }
         }
         private void Update()
