@@ -16,6 +16,7 @@ string line;
 while ((line = Console.ReadLine()) != null)
 {
     string[] words = line.Trim().Split(' ');
+    Event input = null;
     try
     {
         switch (words[0])
@@ -23,39 +24,33 @@ while ((line = Console.ReadLine()) != null)
             case "product":
                 string[] p = line.Trim().Substring(8).Split(';');
                 scene.AddProduct(p[0], p[1], int.Parse(p[2]), Number(p[3]), Number(p[4]));
-                Engine.RunFrame();
                 break;
             case "open":
                 scene.Machine.gameObject.SetActive(true);
-                do Engine.RunFrame(); while (Traverse.Create(scene.Machine).Field("generating").GetValue<bool>());
+                while (Traverse.Create(scene.Machine).Field("generating").GetValue<bool>()) Engine.RunFrame();
                 break;
             case "close":
                 scene.Machine.gameObject.SetActive(false);
-                Engine.RunFrame();
                 break;
             case "price":
                 scene.Machine.SelectTile(scene.Tile(int.Parse(words[1])) ?? throw new ArgumentException("no tile for product " + words[1]));
                 scene.Machine.EnterPrice(words.ElementAtOrDefault(2) ?? "");
-                Engine.RunFrame();
                 break;
             case "key":
                 if (!Enum.GetNames<KeyCode>().Contains(words[1])) throw new ArgumentException("unknown key " + words[1]);
-                Engine.RunFrame(new Event { type = EventType.KeyDown, keyCode = Enum.Parse<KeyCode>(words[1]) });
+                input = new Event { type = EventType.KeyDown, keyCode = Enum.Parse<KeyCode>(words[1]) };
                 break;
             case "click":
-                Engine.RunFrame(new Event { type = EventType.MouseDown, mousePosition = new Vector2(Number(words[1]), Number(words[2])) });
+                input = new Event { type = EventType.MouseDown, mousePosition = new Vector2(Number(words[1]), Number(words[2])) };
                 break;
             case "press":
                 GUI.Give(int.Parse(words[1]), true);
-                Engine.RunFrame();
                 break;
             case "type":
                 GUI.Give(int.Parse(words[1]), string.Join(' ', words.Skip(2)));
-                Engine.RunFrame();
                 break;
             case "slide":
                 GUI.Give(int.Parse(words[1]), Number(words[2]));
-                Engine.RunFrame();
                 break;
             default:
                 throw new ArgumentException("unknown command");
@@ -66,6 +61,7 @@ while ((line = Console.ReadLine()) != null)
         Console.WriteLine($"skipped \"{line}\": {e.Message}");
         continue;
     }
+    Engine.RunFrame(input);
     Console.WriteLine("> " + line);
     Show();
 }
@@ -80,7 +76,7 @@ void Show()
         var tile = container.GetChild(i);
         string Text(string path) => tile.Find(path).GetComponent<TextMeshProUGUI>().text;
         var yourPrice = tile.Find("YourPriceBCK/YourPrice").GetComponent<TextMeshProUGUI>();
-        int id = tile.Find("SelectionButton").GetComponent<PlayMakerFSM>().FsmVariables.GetFsmInt("ProductID").Value;
+        int id = PricingScene.ProductID(tile);
         Console.WriteLine($"  tile {id}: {Text("ProductName")} | {Text("BrandName")} | market {Text("MarketPriceBCK/MarketPrice")}" +
             $" | your {yourPrice.text} #{ColorUtility.ToHtmlStringRGBA(yourPrice.color)} | stored {scene.Listing.productPlayerPricing[id].ToString(CultureInfo.InvariantCulture)}");
     }

@@ -46,8 +46,8 @@ namespace BepInEx.Configuration
             foreach (string line in File.ReadAllLines(this.path).Select(l => l.Trim()))
             {
                 if (line.StartsWith("[")) section = line.Trim('[', ']');
-                else if (!line.StartsWith("#") && line.Contains('='))
-                    texts[(section, line.Split('=')[0].Trim())] = line.Split('=', 2)[1].Trim();
+                else if (!line.StartsWith("#") && line.Split('=', 2) is [string key, string value])
+                    texts[(section, key.Trim())] = value.Trim();
             }
         }
 

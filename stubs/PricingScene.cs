@@ -66,12 +66,15 @@ public class PricingScene
         return id;
     }
 
+    /// <summary>The product id in a tile's SelectionButton FSM.</summary>
+    public static int ProductID(Transform tile) => tile.Find("SelectionButton").GetComponent<PlayMakerFSM>().FsmVariables.GetFsmInt("ProductID").Value;
+
     /// <summary>The tile the machine built for a product, or null.</summary>
     public GameObject Tile(int productID)
     {
         var container = Machine.UIproductsContainer.transform;
         for (int i = 0; i < container.childCount; i++)
-            if (container.GetChild(i).Find("SelectionButton").GetComponent<PlayMakerFSM>().FsmVariables.GetFsmInt("ProductID").Value == productID)
+            if (ProductID(container.GetChild(i)) == productID)
                 return container.GetChild(i).gameObject;
         return null;
     }
