@@ -99,7 +99,7 @@ namespace PriceHelper
                     // The pricing sound is played once per product in the loop, so setting all
                     // prices plays it as many times as there are available products.
                     FirstPersonController.Instance.GetComponent<PlayerNetwork>().CmdPlayPricingSound();
-                    product_list.CmdUpdateProductPrice(availableProduct, midprice * PriceMultiplier.Value);
+                    product_list.CmdUpdateProductPrice(availableProduct, Mathf.Round(midprice * PriceMultiplier.Value * 100f) / 100f);
                 }
             }
 
@@ -120,8 +120,8 @@ namespace PriceHelper
         {
             // The multiplier is first rounded to one decimal and then stepped by 0.1, which stops
             // float drift from piling up over repeated clicks; e.g. 1.9999 becomes 2.0 and then
-            // 1.9. There is no lower bound, so repeated clicks can take it to zero or below.
-            PriceMultiplier.Value = Mathf.Floor(PriceMultiplier.Value * 10f + 0.5f) / 10f - 0.1f;
+            // 1.9. It stops at 0.1, so repeated clicks never take it to zero or below.
+            PriceMultiplier.Value = Mathf.Max(0.1f, Mathf.Floor(PriceMultiplier.Value * 10f + 0.5f) / 10f - 0.1f);
         }
 
         private void OnRightArrowClick()

@@ -223,6 +223,7 @@ namespace UnityEngine
     {
         public static float Round(float f) => (float)Math.Round(f);
         public static float Floor(float f) => (float)Math.Floor(f);
+        public static float Max(float a, float b) => Math.Max(a, b);
     }
 
     public enum TextAnchor { MiddleCenter }
