@@ -2,12 +2,9 @@ using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
 using StarterAssets;
-using System;
-using System.IO;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
-using static BepInEx.BepInDependency;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
@@ -49,7 +46,7 @@ namespace PriceHelper
         private bool showDoublePricesGUI = false;
 
         private ProductListing product_list = null;
-        private Dictionary<TMPro.TextMeshProUGUI, float> textMeshProUGUIs = new Dictionary<TMPro.TextMeshProUGUI, float>();
+        private Dictionary<TextMeshProUGUI, float> textMeshProUGUIs = new Dictionary<TextMeshProUGUI, float>();
 
         private void Awake()
         {
@@ -526,7 +523,7 @@ namespace PriceHelper
             {
                 var pListing = Traverse.Create(__instance).Field("pListing").GetValue<ProductListing>();                   
                 var currentProductID = Traverse.Create(__instance).Field("currentProductID").GetValue<int>();
-                var basefloatString = Traverse.Create(__instance).Field("basefloatString").GetValue<String>();
+                var basefloatString = Traverse.Create(__instance).Field("basefloatString").GetValue<string>();
                 var currentTMPToUpdate = Traverse.Create(__instance).Field("currentTMPToUpdate").GetValue<TextMeshProUGUI>();            
                 float price;
                 // The entry is dropped when no product is selected, the text is empty, or it ends

@@ -18,8 +18,6 @@ namespace BepInEx
         public BepInPlugin(string GUID, string Name, string Version) => this.GUID = GUID;
     }
 
-    public class BepInDependency : Attribute { }
-
     public abstract class BaseUnityPlugin : MonoBehaviour
     {
         protected ConfigFile Config { get; }
