@@ -516,7 +516,7 @@ namespace PriceHelper
         }
 
         [HarmonyPatch(typeof(PricingMachine), "NumberAccept")]
-        class PricingMachine_Generation_Patch2
+        class PricingMachine_NumberAccept_Patch
         {
             [HarmonyPrefix]
             static bool Prefix_NumberAccept(PricingMachine __instance)
@@ -563,7 +563,7 @@ namespace PriceHelper
         
 
         [HarmonyPatch(typeof(PricingMachine), "OnEnable")]
-        class PricingMachine_Generation_Patch3
+        class PricingMachine_OnEnable_Patch
         {
             [HarmonyPostfix]
             static void Postfix_OnEnable(PricingMachine __instance)
@@ -603,7 +603,7 @@ namespace PriceHelper
 
 
         [HarmonyPatch(typeof(PricingMachine), "OnDisable")]
-        class PricingMachine_Generation_Patch4
+        class PricingMachine_OnDisable_Patch
         {
             [HarmonyPostfix]
             static void Postfix_OnDisable(PricingMachine __instance)
