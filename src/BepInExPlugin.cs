@@ -42,7 +42,7 @@ namespace PriceHelper
         private bool showGUI = false;
         private Rect windowRect = new Rect(20, 20, 300, 500);
         private bool isChangingKey = false;
-        static string e(string hex) => hex.StartsWith("#") ? hex : "#" + hex;
+        static string WithHash(string hex) => hex.StartsWith("#") ? hex : "#" + hex;
         private bool showDoublePricesGUI = false;
 
         private ProductListing product_list = null;
@@ -230,10 +230,10 @@ namespace PriceHelper
 
             if (GUILayout.Button("Apply"))
             {
-                // The e helper adds a leading "#" when it is missing, because TryParseHtmlString
+                // WithHash adds a leading "#" when it is missing, because TryParseHtmlString
                 // needs it for hex input. Invalid input leaves the colour as it is and puts the
                 // default hex back into the field.
-                if (ColorUtility.TryParseHtmlString(e(hexColorRed), out Color newColor))
+                if (ColorUtility.TryParseHtmlString(WithHash(hexColorRed), out Color newColor))
                 {
                     ColorRed.Value = newColor;
                 }
@@ -259,7 +259,7 @@ namespace PriceHelper
 
             if (GUILayout.Button("Apply"))
             {
-                if (ColorUtility.TryParseHtmlString(e(hexColorOrange), out Color newColor))
+                if (ColorUtility.TryParseHtmlString(WithHash(hexColorOrange), out Color newColor))
                 {
                     ColorOrange.Value = newColor;
                 }
@@ -286,7 +286,7 @@ namespace PriceHelper
 
             if (GUILayout.Button("Apply"))
             {
-                if (ColorUtility.TryParseHtmlString(e(hexColorYellow), out Color newColor))
+                if (ColorUtility.TryParseHtmlString(WithHash(hexColorYellow), out Color newColor))
                 {
                     ColorYellow.Value = newColor;
                 }
@@ -314,7 +314,7 @@ namespace PriceHelper
 
             if (GUILayout.Button("Apply"))
             {
-                if (ColorUtility.TryParseHtmlString(e(hexColorGreen), out Color newColor))
+                if (ColorUtility.TryParseHtmlString(WithHash(hexColorGreen), out Color newColor))
                 {
                     ColorGreen.Value = newColor;
                 }
@@ -341,7 +341,7 @@ namespace PriceHelper
 
             if (GUILayout.Button("Apply"))
             {
-                if (ColorUtility.TryParseHtmlString(e(hexColorBlue), out Color newColor))
+                if (ColorUtility.TryParseHtmlString(WithHash(hexColorBlue), out Color newColor))
                 {
                     ColorBlue.Value = newColor;
                 }
@@ -368,7 +368,7 @@ namespace PriceHelper
 
             if (GUILayout.Button("Apply"))
             {
-                if (ColorUtility.TryParseHtmlString(e(hexColorMagenta), out Color newColor))
+                if (ColorUtility.TryParseHtmlString(WithHash(hexColorMagenta), out Color newColor))
                 {
                     ColorMagenta.Value = newColor;
                 }
