@@ -80,7 +80,7 @@ namespace PriceHelper
             }
         }
 
-        private void ChangeAllpricesFunc()
+        private void ChangeAllPrices()
         {
             if (product_list != null && product_list.availableProducts.Count > 0)
             {
@@ -91,12 +91,12 @@ namespace PriceHelper
                     // product's tier, rounded to cents; e.g. 1.234 * 1.1 = 1.3574 rounds to 1.36,
                     // and at 2x the price sent is 2.72.
                     float tierInflation = product_list.tierInflation[product_list.productPrefabs[availableProduct].GetComponent<Data_Product>().productTier];
-                    float price1 = product_list.productPrefabs[availableProduct].GetComponent<Data_Product>().basePricePerUnit * tierInflation;
-                    float midprice = Mathf.Round(price1 * 100f) / 100f;
+                    float marketPrice = product_list.productPrefabs[availableProduct].GetComponent<Data_Product>().basePricePerUnit * tierInflation;
+                    float roundedMarketPrice = Mathf.Round(marketPrice * 100f) / 100f;
                     // The pricing sound is played once per product in the loop, so setting all
                     // prices plays it as many times as there are available products.
                     FirstPersonController.Instance.GetComponent<PlayerNetwork>().CmdPlayPricingSound();
-                    product_list.CmdUpdateProductPrice(availableProduct, Mathf.Round(midprice * PriceMultiplier.Value * 100f) / 100f);
+                    product_list.CmdUpdateProductPrice(availableProduct, Mathf.Round(roundedMarketPrice * PriceMultiplier.Value * 100f) / 100f);
                 }
             }
 
@@ -107,9 +107,7 @@ namespace PriceHelper
                 // symbol followed by "6.50".
                 pair.Key.text = pair.Key.text[0].ToString() + (pair.Value * PriceMultiplier.Value).ToString("F2");
 
-                float p1 = pair.Value;
-                float p2 = Mathf.Round((pair.Value * PriceMultiplier.Value) * 100f) / 100f;
-                ChangePriceColors(pair.Key, p2, p1);
+                ChangePriceColors(pair.Key, Mathf.Round(pair.Value * PriceMultiplier.Value * 100f) / 100f, pair.Value);
             }
         }
 
@@ -152,7 +150,7 @@ namespace PriceHelper
                 if (buttonRect.Contains(Event.current.mousePosition) && Event.current.type == EventType.MouseDown)
                 {
                    
-                    ChangeAllpricesFunc();
+                    ChangeAllPrices();
                 }
                                 // Left Arrow Button
                 float leftArrowX = startX - arrowSize - 10; // 10 pixels left of the button
@@ -422,16 +420,16 @@ namespace PriceHelper
             // stay behind the controls.
             GUI.DragWindow();
         }
-        private void ChangePriceColors(TextMeshProUGUI tmp, float p2, float p1)
+        private void ChangePriceColors(TextMeshProUGUI tmp, float playerPrice, float marketPrice)
         {
             // Bands are compared on cent-rounded prices: at or below market is red, below the
             // orange threshold is orange, below the yellow threshold is yellow, below 2x is green,
             // exactly 2x is blue and above 2x is magenta.
-            if (p2 <= p1)
+            if (playerPrice <= marketPrice)
             {
                 tmp.color = ColorRed.Value;
             }
-            else if (p2 > p1 && p2 < p1 * ThresholdOrange.Value)
+            else if (playerPrice > marketPrice && playerPrice < marketPrice * ThresholdOrange.Value)
             {
                 // When the orange threshold equals the current multiplier, this band shows yellow
                 // instead, which shifts the colours for prices set with that multiple.
@@ -440,22 +438,22 @@ namespace PriceHelper
                 else
                     tmp.color = ColorYellow.Value;
             }
-            else if (p2 >= p1 * ThresholdOrange.Value && p2 < p1 * ThresholdYellow.Value)
+            else if (playerPrice >= marketPrice * ThresholdOrange.Value && playerPrice < marketPrice * ThresholdYellow.Value)
             {
                 if (ThresholdYellow.Value != PriceMultiplier.Value)
                     tmp.color = ColorYellow.Value;
                 else
                     tmp.color = ColorGreen.Value;
             }
-            else if (p2 >= p1 * ThresholdYellow.Value && p2 < p1 * 2f)
+            else if (playerPrice >= marketPrice * ThresholdYellow.Value && playerPrice < marketPrice * 2f)
             {
                 tmp.color = ColorGreen.Value;
             }
-            else if (p2 == p1 * 2f)
+            else if (playerPrice == marketPrice * 2f)
             {
                 tmp.color = ColorBlue.Value;
             }
-            else if (p2 > p1 * 2f)
+            else if (playerPrice > marketPrice * 2f)
             {
                 tmp.color = ColorMagenta.Value;
             }
@@ -594,7 +592,7 @@ namespace PriceHelper
                 ProductListing pListing = Traverse.Create(__instance).Field("pListing").GetValue<ProductListing>();
 
                 // The set-all control is shown only while a pricing machine is enabled, and the
-                // most recent listing is kept for ChangeAllpricesFunc.
+                // most recent listing is kept for ChangeAllPrices.
                 BepInExPlugin.Instance.showDoublePricesGUI = true;
                 BepInExPlugin.Instance.product_list = pListing;
             }
