@@ -388,7 +388,7 @@ namespace PriceHelper
             GUILayout.Space(10);
             // The hotkey is read in Update with Input.GetKeyDown, so the new key works from the
             // next frame.
-            GUILayout.Label($"Change Color Options Key ({ColorOptionsKey.Value.ToString()})");
+            GUILayout.Label($"Change Color Options Key ({ColorOptionsKey.Value})");
 
             if (GUILayout.Button("Change Key"))
             {
@@ -466,7 +466,6 @@ namespace PriceHelper
             static IEnumerator Postfix_Generation(IEnumerator original, PricingMachine __instance)
             {
                 var pListing = Traverse.Create(__instance).Field("pListing").GetValue<ProductListing>();
-                var generating = Traverse.Create(__instance).Field("generating").GetValue<bool>();
 
                 List<int> availableProducts = pListing.availableProducts;
                 int counter = 0;
@@ -504,12 +503,10 @@ namespace PriceHelper
                         yield return null;
                     }
                 }
-                // One more frame is yielded before the private generating flag is cleared, and the
-                // flag has to be written back through Traverse because the local copy is not
-                // linked to the field.
+                // One more frame is yielded before the private generating flag is cleared through
+                // Traverse.
                 yield return null;
-                generating = false;
-                Traverse.Create(__instance).Field("generating").SetValue(generating);
+                Traverse.Create(__instance).Field("generating").SetValue(false);
             }
         }
 
@@ -535,7 +532,7 @@ namespace PriceHelper
                     price = Mathf.Round(price * 100f) / 100f;
                     // Price, sound and network update only happen when the rounded value differs
                     // from the stored one, so re-entering the same price does nothing.
-                    if (!(pListing.productPlayerPricing[currentProductID] == price))
+                    if (pListing.productPlayerPricing[currentProductID] != price)
                     { 
                         currentTMPToUpdate.text = pListing.ConvertFloatToTextPrice(price);
                         __instance.pricingYourPrice.text = pListing.ConvertFloatToTextPrice(price);
@@ -546,11 +543,9 @@ namespace PriceHelper
                         float marketPrice = pListing.productPrefabs[currentProductID].GetComponent<Data_Product>().basePricePerUnit * tierInflation;
                         float roundedMarketPrice = Mathf.Round(marketPrice * 100f) / 100f;
 
-                        float playerPrice = price;
                         // The player price is already rounded to cents above, so it is passed on
                         // unchanged for the colour comparison.
-                        float roundedPlayerPrice = playerPrice;
-                        BepInExPlugin.Instance.ChangePriceColors(currentTMPToUpdate, roundedPlayerPrice, roundedMarketPrice);
+                        BepInExPlugin.Instance.ChangePriceColors(currentTMPToUpdate, price, roundedMarketPrice);
                     }
 
                  }

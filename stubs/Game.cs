@@ -34,7 +34,7 @@ public class PricingMachine : MonoBehaviour
     public GameObject UIproductsContainer;
     public TextMeshProUGUI pricingYourPrice;
     private ProductListing pListing;
-#pragma warning disable CS0414 // read and written by the plugin through Traverse
+#pragma warning disable CS0414 // cleared by the plugin through Traverse
     private bool generating;
 #pragma warning restore CS0414
     private int currentProductID = -1;
