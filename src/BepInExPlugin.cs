@@ -43,10 +43,10 @@ namespace PriceHelper
         private Rect windowRect = new Rect(20, 20, 300, 500);
         private bool isChangingKey = false;
         static string WithHash(string hex) => hex.StartsWith("#") ? hex : "#" + hex;
-        private bool showDoublePricesGUI = false;
+        private bool showSetAllPriceGUI = false;
 
         private ProductListing product_list = null;
-        private Dictionary<TextMeshProUGUI, float> textMeshProUGUIs = new Dictionary<TextMeshProUGUI, float>();
+        private Dictionary<TextMeshProUGUI, float> priceLabels = new Dictionary<TextMeshProUGUI, float>();
 
         private void Awake()
         {
@@ -100,7 +100,7 @@ namespace PriceHelper
                 }
             }
 
-            foreach (var pair in textMeshProUGUIs)
+            foreach (var pair in priceLabels)
             {
                 // The first character of the existing text is kept as the currency symbol and the
                 // rest is rebuilt with two decimals, e.g. a market price of 3.25 at 2x gives the
@@ -127,7 +127,7 @@ namespace PriceHelper
 
         private void OnGUI()
         {
-            if (showDoublePricesGUI)
+            if (showSetAllPriceGUI)
             {
                 float buttonWidth = 150f;
                 float buttonHeight = 30f;
@@ -493,7 +493,7 @@ namespace PriceHelper
                     // The dictionary maps each price label to its rounded market price so a later
                     // set-all can rewrite the text and recolour it. Add throws if the same label
                     // is added twice.
-                    BepInExPlugin.Instance.textMeshProUGUIs.Add(gameObject.transform.Find("YourPriceBCK/YourPrice").GetComponent<TextMeshProUGUI>(), roundedMarketPrice);
+                    BepInExPlugin.Instance.priceLabels.Add(gameObject.transform.Find("YourPriceBCK/YourPrice").GetComponent<TextMeshProUGUI>(), roundedMarketPrice);
                     
                     BepInExPlugin.Instance.ChangePriceColors(gameObject.transform.Find("YourPriceBCK/YourPrice").GetComponent<TextMeshProUGUI>(), roundedPlayerPrice, roundedMarketPrice);
                     counter++;
@@ -588,7 +588,7 @@ namespace PriceHelper
 
                 // The set-all control is shown only while a pricing machine is enabled, and the
                 // most recent listing is kept for ChangeAllPrices.
-                BepInExPlugin.Instance.showDoublePricesGUI = true;
+                BepInExPlugin.Instance.showSetAllPriceGUI = true;
                 BepInExPlugin.Instance.product_list = pListing;
             }
         }
@@ -603,7 +603,7 @@ namespace PriceHelper
             {
                 // Hiding the control keeps the stored listing and the label dictionary, so they
                 // still refer to the last machine.
-                BepInExPlugin.Instance.showDoublePricesGUI = false;
+                BepInExPlugin.Instance.showSetAllPriceGUI = false;
             }
         }
     }
