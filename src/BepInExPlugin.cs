@@ -152,7 +152,7 @@ namespace PriceHelper
                    
                     ChangeAllPrices();
                 }
-                                // Left Arrow Button
+                // Left Arrow Button
                 float leftArrowX = startX - arrowSize - 10; // 10 pixels left of the button
                 Rect leftArrowRect = new Rect(leftArrowX, startY, arrowSize, arrowSize);
                 GUI.DrawTexture(leftArrowRect, buttonArrowLImage);
